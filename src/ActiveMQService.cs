@@ -19,7 +19,7 @@ namespace Synergy.Core.QueueService
 
         public ActiveMQService(ILogger<ActiveMQService> logger, QueueConfiguration queueConfiguration)
         {
-            this._brokerUri = queueConfiguration.BrokerUri;
+            _brokerUri = queueConfiguration.BrokerUri;
             _userName = queueConfiguration.UserName;
             _password = queueConfiguration.Password;
             _logger = logger;
@@ -34,11 +34,9 @@ namespace Synergy.Core.QueueService
         {
             bool result = false;
 
-            string brokerUri = _brokerUri;
-
             try
             {
-                var factory = new ConnectionFactory(brokerUri);
+                var factory = new ConnectionFactory(_brokerUri);
 
                 if (queueItem != null)
                 {
@@ -77,10 +75,9 @@ namespace Synergy.Core.QueueService
         public T Recieve<T>(string queueName)
         {
             T queueItem = default;
-            string brokerUri = _brokerUri;
             try
             {
-                var factory = new ConnectionFactory(brokerUri);
+                var factory = new ConnectionFactory(_brokerUri);
 
                 using (var connection = factory.CreateConnection(_userName, _password))
                 {
@@ -96,9 +93,9 @@ namespace Synergy.Core.QueueService
                             // that fails to deserialize is still consumed and default is returned.
                             var message = consumer.Receive();
 
-                            if (message is ITextMessage)
+                            if (message is ITextMessage textMessage)
                             {
-                                queueItem = System.Text.Json.JsonSerializer.Deserialize<T>(((ITextMessage)(message)).Text);
+                                queueItem = System.Text.Json.JsonSerializer.Deserialize<T>(textMessage.Text);
                             }
                             else
                             {
