@@ -13,8 +13,8 @@ namespace Synergy.Core.QueueService
         {
             //Read Configuration here from appsettings
             var queueConfig = configuration.GetSection("QueueConfiguration").Get<QueueConfiguration>();
-            // If the section is missing, queueConfig is null and resolving the service fails when
-            // the constructor reads it.
+            // If the section is missing, queueConfig is null and AddSingleton throws
+            // ArgumentNullException.
             services.AddSingleton<QueueConfiguration>(queueConfig);
 
             // Transient is cheap here because the service holds only settings.
