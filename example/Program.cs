@@ -25,7 +25,7 @@ namespace Synergy.Core.QueueService.Example
             using (var provider = services.BuildServiceProvider())
             {
                 var queueService = provider.GetRequiredService<IQueueService>();
-                var queueName = args.Length > 0 ? args[0] : "example.queue";
+                var queueName = "example.queue";
 
                 Console.WriteLine("Send 1: " + queueService.Send(queueName, new QueueItem<string> { Id = "1", Message = "first" }));
                 Console.WriteLine("Send 2: " + queueService.Send(queueName, new QueueItem<string> { Id = "2", Message = "second" }));
